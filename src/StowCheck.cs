@@ -336,6 +336,17 @@ namespace EnigmasTidyCart
         }
 
         /// <summary>
+        /// The cart's back-bottom edge in cart-local space, the edge it tips about, as Evaluate
+        /// puts it out. Zero if measuring fails.
+        /// </summary>
+        internal static Vector3 PivotLocal(Vagon cart)
+        {
+            if (!MeasureBox(cart, out LocalBox box, new List<LocalBox>()))
+                return Vector3.zero;
+            return new Vector3(box.Center.x, box.Min.y, box.Min.z);
+        }
+
+        /// <summary>
         /// These are the same player-built and height tests as the wall rays, without the upright
         /// test.
         /// </summary>
