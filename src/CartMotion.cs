@@ -25,7 +25,10 @@ internal static class CartMotion
     internal static bool WalkActive { get; private set; }
     internal static Vector3 WalkDir { get; private set; }
 
-    internal static bool IsBusy(Vagon cart) => Busy.Contains(cart);
+    internal static bool IsBusy(Vagon cart)
+    {
+        return Busy.Contains(cart);
+    }
 
     /// <summary>
     /// stowPos, stowRot and pivotLocal are what StowCheck.Evaluate put out.

@@ -25,7 +25,7 @@ public class PluginTests : Scene
         {
             Console.SetOut(console);
         }
-        Assert.Contains("Enigma's Tidy Cart 0.1.15 loaded.", log.ToString());
+        Assert.Contains($"{Plugin.PluginName} {Plugin.PluginVersion} loaded.", log.ToString());
         Assert.EndsWith("] Stow", Cart.GetHoverText());
         Use(Player, KeyCode.LeftShift);
         Assert.Equal("Let go of the cart first", LastMessage);

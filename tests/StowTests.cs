@@ -34,6 +34,7 @@ public class StowTests : Scene
         // Busy: the game's own Use would attach the cart.
         Use(Player);
         Assert.False(Cart.IsAttached());
+        Assert.True(Cart.GetComponent<Rigidbody>().isKinematic);
         Run(6f);
         Assert.False(CartMotion.Locked);
         Assert.True(CartState.IsStowed(Cart));
@@ -45,12 +46,14 @@ public class StowTests : Scene
         Assert.False(Player.m_handItemsHidden);
 
         Vector3 edge = Cart.transform.TransformPoint(pivot);
+        Player.m_emote = "";
         Use(Player);
         Run(1f);
         Use(Player);
         Assert.False(Cart.IsAttached());
         Run(6f);
         Assert.False(CartState.IsStowed(Cart));
+        Assert.Equal("", Player.m_emote);
         Assert.True(Vector3.Distance(Vector3.up, Cart.transform.up) < 0.001f);
         Assert.True(Vector3.Distance(Vector3.forward, Cart.transform.forward) < 0.001f);
         Assert.True(Vector3.Distance(edge, Cart.transform.TransformPoint(pivot)) < 0.001f);
