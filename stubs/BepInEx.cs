@@ -9,11 +9,9 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class BepInPlugin : Attribute
     {
-        public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
 
-        public BepInPlugin(string guid, string name, string version) { GUID = guid; Name = name; Version = version; }
+        public BepInPlugin(string guid, string name, string version) { Name = name; }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour

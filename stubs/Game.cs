@@ -141,8 +141,7 @@ public class MessageHud
 {
     public enum MessageType
     {
-        TopLeft = 1,
-        Center = 2
+        Center
     }
 
     public static readonly MessageHud instance = new MessageHud();

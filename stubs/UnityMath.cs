@@ -77,8 +77,6 @@ public struct Quaternion
     public static Quaternion Euler(float x, float y, float z) =>
         AngleAxis(y, Vector3.up) * AngleAxis(x, Vector3.right) * AngleAxis(z, Vector3.forward);
 
-    public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
-
     public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
     {
         Vector3 f = forward.normalized;

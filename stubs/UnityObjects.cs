@@ -255,7 +255,6 @@ public enum HideFlags
 public enum KeyCode
 {
     None,
-    E,
     LeftShift,
     LeftControl
 }
