@@ -70,9 +70,9 @@ internal static class CartState
             if (!hold)
             {
                 // A user that is not a Player only gets the flag flipped, with no animation.
-                Player localStow = user as Player;
-                if (localStow != null)
-                    CartMotion.BeginUnstow(cart, localStow);
+                Player local = user as Player;
+                if (local != null)
+                    CartMotion.BeginUnstow(cart, local);
                 else
                     SetStowed(cart, false);
             }
@@ -98,7 +98,7 @@ internal static class CartState
             // Work out where the cart is standing and how it is pitched, then check that it fits
             // there before letting it be stowed.
             StowResult result = StowCheck.Evaluate(cart,
-                out Vector3 wallWorld, out Quaternion stowRotation, out Vector3 stowUp);
+                out Vector3 stowPos, out Quaternion stowRotation, out Vector3 pivotLocal);
 
             if (result == StowResult.NoWall)
             {
@@ -113,7 +113,7 @@ internal static class CartState
 
             Player local = user as Player;
             if (local != null)
-                CartMotion.BeginStow(cart, local, wallWorld, stowRotation, stowUp);
+                CartMotion.BeginStow(cart, local, stowPos, stowRotation, pivotLocal);
             else
                 SetStowed(cart, true);
             return true;
