@@ -15,9 +15,9 @@ internal static class CartMotion
     private static readonly HashSet<Vagon> Busy = new HashSet<Vagon>();
 
     /// <summary>
-    /// While true, PlayerLockPatch zeroes the local player's controls.
+    /// While a sequence runs, PlayerLockPatch zeroes the local player's controls.
     /// </summary>
-    internal static bool Locked { get; private set; }
+    internal static bool Locked => Busy.Count > 0;
 
     /// <summary>
     /// While true, PlayerLockPatch hands WalkDir to the player's own movement.
@@ -57,7 +57,6 @@ internal static class CartMotion
     private static void Begin(Vagon cart, Player player, Vector3 toPos, Quaternion toRot, Vector3 pivotLocal, bool stow)
     {
         Busy.Add(cart);
-        Locked = true;
         Plugin.Instance.StartCoroutine(Run(cart, player, toPos, toRot, pivotLocal, stow));
     }
 
@@ -137,6 +136,5 @@ internal static class CartMotion
             player.StartEmote("thumbsup");
         player.ShowHandItems();
         Busy.Remove(cart);
-        Locked = false;
     }
 }
